@@ -173,6 +173,54 @@ namespace BetterTrader
         }
     }
 
+    [HarmonyPatch(typeof(Game))]
+    public class Game_Patches
+    {
+        [HarmonyPostfix]
+        [HarmonyPatch("Start")]
+        private static void StartPostfix()
+        {
+            foreach (GameObject item in ObjectDB.instance.m_items)
+                if (!TradeItemsConfig.ContainsKey(item.name))
+                    TradeItemsConfig[item.name] = new TraderItem(item.name);
+            Trader_Patches.LoadCoins();
+        }
+
+        [HarmonyPrefix]
+        [HarmonyPatch("Shutdown")]
+        private static void ShutdownPrefix()
+        {
+            Trader_Patches.SaveCoins();
+        }
+
+        public static void RPC_RequestServerConfig(ZRpc rpc, ZPackage zPackage)
+        {
+            Log($"Received config from [{rpc.GetSocket().GetHostName()}] which has a size of {zPackage.Size()}!");
+            Trader_Patches.UpdateTraderCoins(zPackage.ReadInt());
+            daysSinceLastTraderPriceFluctuation = zPackage.ReadInt();
+            daysSinceLastTraderCoinsRefresh = zPackage.ReadInt();
+            shouldFluctuateTraderPrices = zPackage.ReadBool();
+            while (zPackage.GetPos() < zPackage.Size())
+            {
+                ConfigEntryBase configEntry = zPackage.ReadString() == "General"
+                    ? GeneralConfigurations[zPackage.ReadString()]
+                    : TradeItemsConfig[zPackage.ReadString()].configEntries[zPackage.ReadString()];
+                switch (zPackage.ReadString())
+                {
+                    case "System.Boolean":
+                        configEntry.BoxedValue = zPackage.ReadBool();
+                        break;
+                    case "System.Int32":
+                        configEntry.BoxedValue = zPackage.ReadInt();
+                        break;
+                    case "System.Single":
+                        configEntry.BoxedValue = zPackage.ReadSingle();
+                        break;
+                }
+            }
+        }
+    }
+
     [HarmonyPatch(typeof(ZRoutedRpc))]
     public class ZRoutedRpc_Patches
     {

@@ -1,0 +1,5 @@
+// Stand-in for Steamworks.NET: Better Trader only names its namespace.
+namespace Steamworks
+{
+    public class SteamAPI { }
+}
