@@ -65,14 +65,14 @@ namespace BetterTrader
         {
             if (!__instance.IsDedicated() && !__instance.IsServer())
             {
-                ZPackage Package = new ZPackage();
+                ZPackage zPackage = new ZPackage();
                 peer.m_rpc.Register<ZPackage>("BetterTrader_UseServerSettings",
                     Game_Patches.RPC_RequestServerConfig);
                 string checksum = MD5Utils.GetMD5Checksum();
-                Package?.Write("Welrelin.bepinex.plugins.BetterTrader");
-                Package?.Write(checksum);
+                zPackage.Write("Welrelin.bepinex.plugins.BetterTrader");
+                zPackage.Write(checksum);
                 Log("Writing " + checksum + " to zPackage");
-                peer.m_rpc.Invoke("BetterTrader_SendClientModInfo", Package);
+                peer.m_rpc.Invoke("BetterTrader_SendClientModInfo", zPackage);
             }
             else
             {
