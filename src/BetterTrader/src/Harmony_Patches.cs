@@ -88,19 +88,19 @@ namespace BetterTrader
             {
                 ZPackage zPackage = new ZPackage();
                 string text = rpc.GetSocket().GetEndPointString();
-                string _checksum = clientConnectionInfo.TryGetValue(rpc, out string _serverModVersion) ? _serverModVersion : "Missing file!";
+                string clientChecksum = clientConnectionInfo.TryGetValue(rpc, out string clientModVersion) ? clientModVersion : "Missing file!";
 
                 string checksum = MD5Utils.GetMD5Checksum();
                 //Check if the player has this mod and that the MODS ARE THE SAME VERSION! This is to avoid updates between different versions of BetterTrader!
-                if (_checksum != checksum)
+                if (clientChecksum != checksum)
                 {
                     rpc.Invoke("Error", 3);
-                    ZLog.Log("[Better Trader] Peer " + text + " has incompatible version, mine: " + _checksum +
+                    ZLog.Log("[Better Trader] Peer " + text + " has incompatible version, mine: " + clientChecksum +
                           " remote " + checksum);
                 } 
                 else
                 {
-                    Log("Version check succeeded! Player[" + _checksum + "] Remote [" + checksum + "]");
+                    Log("Version check succeeded! Player[" + clientChecksum + "] Remote [" + checksum + "]");
                     PackageConfig(zPackage);
                     Log(
                         $"Sending config to [{rpc.GetSocket().GetHostName()}] which has a size of {zPackage.Size()}!");
@@ -112,11 +112,11 @@ namespace BetterTrader
         private static void RPC_SendModInfo(ZRpc rpc, ZPackage zPackage)
         {
             string guid = zPackage.ReadString();
-            string serverVersion = zPackage.ReadString();
+            string clientVersion = zPackage.ReadString();
             Log("Received mod info from " + rpc.GetSocket().GetHostName() + "! Their GUID is " + guid +
-                  " and their Version is " + serverVersion + "!");
+                  " and their Version is " + clientVersion + "!");
             if (guid == "Welrelin.bepinex.plugins.BetterTrader")
-                clientConnectionInfo[rpc] = serverVersion;
+                clientConnectionInfo[rpc] = clientVersion;
         }
 
         public static void PackageConfig(ZPackage zPackage)
