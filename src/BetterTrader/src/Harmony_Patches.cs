@@ -87,7 +87,7 @@ namespace BetterTrader
             if (__instance.IsDedicated() || __instance.IsServer())
             {
                 ZPackage zPackage = new ZPackage();
-                string text = rpc.GetSocket().GetEndPointString();
+                string endPoint = rpc.GetSocket().GetEndPointString();
                 string clientChecksum = clientConnectionInfo.TryGetValue(rpc, out string clientModVersion) ? clientModVersion : "Missing file!";
 
                 string checksum = MD5Utils.GetMD5Checksum();
@@ -95,7 +95,7 @@ namespace BetterTrader
                 if (clientChecksum != checksum)
                 {
                     rpc.Invoke("Error", 3);
-                    ZLog.Log("[Better Trader] Peer " + text + " has incompatible version, mine: " + clientChecksum +
+                    ZLog.Log("[Better Trader] Peer " + endPoint + " has incompatible version, mine: " + clientChecksum +
                           " remote " + checksum);
                 } 
                 else
